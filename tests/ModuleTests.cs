@@ -24,14 +24,13 @@ public class ModuleTests
     private readonly Campaign campaign = new Campaign();
     private readonly Clan clan = new Clan(), otherClan = new Clan();
     private readonly Town town, castle, otherTown;
-    private readonly Village village;
 
     public ModuleTests()
     {
         ModuleLoader.StartGame(new Game(campaign), campaign.Starter);
         Hero.MainHero = new Hero { Clan = clan };
         town = new Town(new Settlement("Town", clan) { Prosperity = 4000 }, false) { Loyalty = 50 };
-        village = new Village("Village", town.Settlement) { TradeTaxAccumulated = 500 };
+        new Village("Village", town.Settlement) { TradeTaxAccumulated = 500 };
         new Village("Looted", town.Settlement) { TradeTaxAccumulated = 500, VillageState = Village.VillageStates.Looted };
         castle = new Town(new Settlement("Castle", clan) { Prosperity = 1000 }, true);
         otherTown = new Town(new Settlement("Other town", otherClan) { Prosperity = 4000 }, false);
