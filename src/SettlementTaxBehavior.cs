@@ -66,9 +66,11 @@ namespace SetSettlementTaxes
             catch (Exception ex)
             {
                 // Exceptions are shown in game and logged instead of being rethrown, so a failed
-                // dialog does not end the campaign.
+                // dialog does not end the campaign; the half-built dialog is removed so a later
+                // shift-click can open it again.
                 InformationManager.DisplayMessage(new InformationMessage(((object)ex).ToString()));
                 Console.WriteLine((object)ex);
+                DeleteVMLayer();
             }
         }
 

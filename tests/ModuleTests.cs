@@ -102,6 +102,11 @@ public class ModuleTests
         Assert.Same(dialog, ShiftClick(town.Settlement));
         Assert.Single(ScreenManager.TopScreen.Layers);
         dialog.Execute("Close");
+        // A view that fails to load leaves nothing behind that blocks or fills the next dialog.
+        var folders = ModuleLoader.Folders.ToArray();
+        ModuleLoader.Folders.Clear();
+        Assert.Throws<System.InvalidOperationException>(() => ShiftClick(castle.Settlement));
+        ModuleLoader.Folders.AddRange(folders);
         Assert.Equal(100, ShiftClick(town.Settlement).GetValue("CurrentTaxRate"));
     }
 
