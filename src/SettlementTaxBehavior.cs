@@ -20,7 +20,8 @@ namespace SetSettlementTaxes
     {
         /// <summary>
         /// Keyed by settlement with percent values where 100 is neutral. It is static, so it is
-        /// shared by all instances and is replaced by the loaded data through SyncData.
+        /// shared by all instances; each campaign starts it empty (SubModule.OnGameStart) and loading
+        /// replaces it through SyncData.
         /// </summary>
         public static Dictionary<Settlement, int> TaxRate = new Dictionary<Settlement, int>();
         private static GauntletLayer layer;

@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using HarmonyLib;
 using TaleWorlds.CampaignSystem;
 using TaleWorlds.Core;
@@ -18,6 +19,8 @@ namespace SetSettlementTaxes
             // clans.
             if (!(game.GameType is Campaign))
                 return;
+            // The rates are static, so a new campaign must not keep the previous one's.
+            SettlementTaxBehavior.TaxRate = new Dictionary<Settlement, int>();
             ((CampaignGameStarter)gameStarterObject).AddBehavior((CampaignBehaviorBase)new SettlementTaxBehavior());
         }
 

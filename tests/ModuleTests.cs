@@ -146,5 +146,8 @@ public class ModuleTests
         SettlementTaxBehavior.TaxRate = new Dictionary<Settlement, int>();
         campaign.Load(save);
         Assert.Equal(130, SettlementTaxBehavior.TaxRate[town.Settlement]);
+        var newCampaign = new Campaign();
+        ModuleLoader.StartGame(new Game(newCampaign), newCampaign.Starter);
+        Assert.Empty(SettlementTaxBehavior.TaxRate);
     }
 }
