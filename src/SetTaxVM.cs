@@ -50,7 +50,7 @@ namespace SetSettlementTaxes
             LoyaltyEffectsText = (LoyaltyEffects > 0f ? "+" : "") + LoyaltyEffects.ToString("0.0");
             ProsperityEffectsText = (ProsperityEffects > 0f ? "+" : "") + ProsperityEffects.ToString("0.0");
             // Shows base income times rate, e.g. "200.0 X 150% = 300.0". This is the full taxed
-            // income, while ClanFiancePatch adds only the part above or below the base.
+            // income, while ClanFinancePatch adds only the part above or below the base.
             GoldText = Basegold().ToString("0.0") + " X " + CurrentTaxRateText + " = " + (Basegold() * CurrentTaxRate/100f).ToString("0.0");
             _base_gold_tooltip = new BasicTooltipViewModel(() => goldHint());
             RefreshValues();

@@ -10,7 +10,7 @@ using TaleWorlds.Library;
 namespace SetSettlementTaxes
 {
     [HarmonyPatch(typeof(DefaultClanFinanceModel), "CalculateClanIncomeInternal")]
-    class ClanFiancePatch
+    class ClanFinancePatch
     {
         /// <summary>
         /// Runs after the game has built the clan income, so the tax adjustments show up as extra
