@@ -49,12 +49,12 @@ namespace SetSettlementTaxes
             // This mirrors the village income formula and is duplicated in SetTaxVM.villageIncome;
             // both copies must change together or the dialog and the real income will disagree.
             // Looted or raided villages give 0, so they add no bonus.
-            int num = village.VillageState == Village.VillageStates.Looted || village.VillageState == Village.VillageStates.BeingRaided ? 0 : (int)(village.TradeTaxAccumulated / 5.0);
+            int income = village.VillageState == Village.VillageStates.Looted || village.VillageState == Village.VillageStates.BeingRaided ? 0 : (int)(village.TradeTaxAccumulated / 5.0);
             if (village.Bound.Town != null && village.Bound.Town.Governor != null && village.Bound.Town.Governor.GetPerkValue(DefaultPerks.Scouting.ForestKin))
-                num += MathF.Round(num * DefaultPerks.Scouting.ForestKin.SecondaryBonus * 0.01f);
+                income += MathF.Round(income * DefaultPerks.Scouting.ForestKin.SecondaryBonus * 0.01f);
             if (village.Bound?.Town?.Governor != null && village.Bound.Town.Governor.GetPerkValue(DefaultPerks.Steward.Logistician))
-                num += MathF.Round(num * DefaultPerks.Steward.Logistician.SecondaryBonus * 0.01f);
-            return num;
+                income += MathF.Round(income * DefaultPerks.Steward.Logistician.SecondaryBonus * 0.01f);
+            return income;
         }
     }
 }

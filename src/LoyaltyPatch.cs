@@ -18,12 +18,12 @@ namespace SetSettlementTaxes
         {
             // Settlements with no stored rate are left untouched, which is the same result as a
             // rate of 100.
-            if (SettlementTaxBehavior.TaxRate.TryGetValue(town.Settlement, out int index) && town.OwnerClan == Hero.MainHero.Clan)
+            if (SettlementTaxBehavior.TaxRate.TryGetValue(town.Settlement, out int rate) && town.OwnerClan == Hero.MainHero.Clan)
             {
                 // Rate is stored as a percentage with 100 as neutral; each point above 100 costs
                 // 0.03 loyalty per day, e.g. 150 gives -1.5 and 50 gives +1.5. Only the player
                 // clan's fiefs are affected.
-                __result.Add((index - 100) * -0.03f, new TextObject("Tax Rate"));
+                __result.Add((rate - 100) * -0.03f, new TextObject("Tax Rate"));
             }
         }
     }

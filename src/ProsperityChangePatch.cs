@@ -20,11 +20,11 @@ namespace SetSettlementTaxes
         /// </summary>
         static void Postfix(Settlement settlement, ref ExplainedNumber result)
         {
-            if (SettlementTaxBehavior.TaxRate.TryGetValue(settlement, out int index) && settlement.OwnerClan == Hero.MainHero.Clan)
+            if (SettlementTaxBehavior.TaxRate.TryGetValue(settlement, out int rate) && settlement.OwnerClan == Hero.MainHero.Clan)
             {
                 // Each point above 100 costs 0.1 prosperity, e.g. 120 gives -2.0 and 80 gives
                 // +2.0. This must match SetTaxVM.ProsperityEffects so the dialog preview agrees.
-                result.Add((index - 100) * -0.1f, new TextObject("Tax Rate"));
+                result.Add((rate - 100) * -0.1f, new TextObject("Tax Rate"));
             }
 
         }

@@ -36,10 +36,10 @@ namespace SetSettlementTaxes
             _clan_settlement_itemVM = clanSettlementItemVM;
             ItemProperties = new MBBindingList<SelectableFiefItemPropertyVM>();
             _settlement = settlement;
-            int index = 0;
-            if (SettlementTaxBehavior.TaxRate.TryGetValue(_settlement, out index))
+            int rate = 0;
+            if (SettlementTaxBehavior.TaxRate.TryGetValue(_settlement, out rate))
             {
-                _current_tax_rate = index;
+                _current_tax_rate = rate;
             }
             else
             {
@@ -80,16 +80,16 @@ namespace SetSettlementTaxes
         {
 
             ItemProperties.Clear();
-            var loyaltyFief = new BasicTooltipViewModel(() => CampaignUIHelper.GetTownLoyaltyTooltip(this._settlement.Town));
+            var loyaltyTooltip = new BasicTooltipViewModel(() => CampaignUIHelper.GetTownLoyaltyTooltip(this._settlement.Town));
             // The loyalty and prosperity changes are read from the game models, which already
             // include this add-on's patches at the saved rate, not the unsaved slider value.
             int town_loyalty_change = (int)this._settlement.Town.LoyaltyChange;
             bool isWarning = _settlement.IsTown && _settlement.Town.Loyalty < Campaign.Current.Models.SettlementLoyaltyModel.RebelliousStateStartLoyaltyThreshold;
-            ItemProperties.Add(new SelectableFiefItemPropertyVM(((object)GameTexts.FindText("str_loyalty", (string)null)).ToString(), string.Format("{0:0.#}", (object)this._settlement.Town.Loyalty), town_loyalty_change, SelectableItemPropertyVM.PropertyType.Loyalty, (BasicTooltipViewModel)loyaltyFief, isWarning));
-            var prosperityFief = new BasicTooltipViewModel(() => CampaignUIHelper.GetTownProsperityTooltip(this._settlement.Town));
-            int num4 = (int)this._settlement.Town.ProsperityChange;
+            ItemProperties.Add(new SelectableFiefItemPropertyVM(((object)GameTexts.FindText("str_loyalty", (string)null)).ToString(), string.Format("{0:0.#}", (object)this._settlement.Town.Loyalty), town_loyalty_change, SelectableItemPropertyVM.PropertyType.Loyalty, (BasicTooltipViewModel)loyaltyTooltip, isWarning));
+            var prosperityTooltip = new BasicTooltipViewModel(() => CampaignUIHelper.GetTownProsperityTooltip(this._settlement.Town));
+            int town_prosperity_change = (int)this._settlement.Town.ProsperityChange;
             if (this._settlement.IsFortification)
-                ItemProperties.Add(new SelectableFiefItemPropertyVM(((object)GameTexts.FindText("str_prosperity", (string)null)).ToString(), this._settlement.Prosperity.ToString(), num4, SelectableItemPropertyVM.PropertyType.Prosperity, (BasicTooltipViewModel)prosperityFief, false));
+                ItemProperties.Add(new SelectableFiefItemPropertyVM(((object)GameTexts.FindText("str_prosperity", (string)null)).ToString(), this._settlement.Prosperity.ToString(), town_prosperity_change, SelectableItemPropertyVM.PropertyType.Prosperity, (BasicTooltipViewModel)prosperityTooltip, false));
         }
 
         [DataSourceProperty]
@@ -129,12 +129,12 @@ namespace SetSettlementTaxes
         }
         private float villageIncome(Village village)
 		{
-            int num = village.VillageState == Village.VillageStates.Looted || village.VillageState == Village.VillageStates.BeingRaided ? 0 : (int)((double)village.TradeTaxAccumulated / 5.0);
+            int income = village.VillageState == Village.VillageStates.Looted || village.VillageState == Village.VillageStates.BeingRaided ? 0 : (int)((double)village.TradeTaxAccumulated / 5.0);
             if (village.Bound.Town != null && village.Bound.Town.Governor != null && village.Bound.Town.Governor.GetPerkValue(DefaultPerks.Scouting.ForestKin))
-                num += MathF.Round((float)num * DefaultPerks.Scouting.ForestKin.SecondaryBonus * 0.01f);
+                income += MathF.Round((float)income * DefaultPerks.Scouting.ForestKin.SecondaryBonus * 0.01f);
             if (village.Bound?.Town?.Governor != null && village.Bound.Town.Governor.GetPerkValue(DefaultPerks.Steward.Logistician))
-                num += MathF.Round((float)num * DefaultPerks.Steward.Logistician.SecondaryBonus * 0.01f);
-            return (float)num;
+                income += MathF.Round((float)income * DefaultPerks.Steward.Logistician.SecondaryBonus * 0.01f);
+            return (float)income;
         }
 
         [DataSourceProperty]
@@ -235,7 +235,7 @@ namespace SetSettlementTaxes
         public void Apply()
         {
             // Removing and re-adding means Apply works whether or not a rate was already stored.
-            if (SettlementTaxBehavior.TaxRate.TryGetValue(this._settlement, out int name))
+            if (SettlementTaxBehavior.TaxRate.TryGetValue(this._settlement, out _))
             {
                 SettlementTaxBehavior.TaxRate.Remove(this._settlement);
             }
