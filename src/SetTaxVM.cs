@@ -36,8 +36,7 @@ namespace SetSettlementTaxes
             _clan_settlement_itemVM = clanSettlementItemVM;
             ItemProperties = new MBBindingList<SelectableFiefItemPropertyVM>();
             _settlement = settlement;
-            int rate = 0;
-            if (SettlementTaxBehavior.TaxRate.TryGetValue(_settlement, out rate))
+            if (SettlementTaxBehavior.TaxRate.TryGetValue(_settlement, out int rate))
             {
                 _current_tax_rate = rate;
             }
@@ -85,11 +84,11 @@ namespace SetSettlementTaxes
             // include this add-on's patches at the saved rate, not the unsaved slider value.
             int town_loyalty_change = (int)this._settlement.Town.LoyaltyChange;
             bool isWarning = _settlement.IsTown && _settlement.Town.Loyalty < Campaign.Current.Models.SettlementLoyaltyModel.RebelliousStateStartLoyaltyThreshold;
-            ItemProperties.Add(new SelectableFiefItemPropertyVM(((object)GameTexts.FindText("str_loyalty", (string)null)).ToString(), string.Format("{0:0.#}", (object)this._settlement.Town.Loyalty), town_loyalty_change, SelectableItemPropertyVM.PropertyType.Loyalty, (BasicTooltipViewModel)loyaltyTooltip, isWarning));
+            ItemProperties.Add(new SelectableFiefItemPropertyVM(GameTexts.FindText("str_loyalty").ToString(), string.Format("{0:0.#}", this._settlement.Town.Loyalty), town_loyalty_change, SelectableItemPropertyVM.PropertyType.Loyalty, loyaltyTooltip, isWarning));
             var prosperityTooltip = new BasicTooltipViewModel(() => CampaignUIHelper.GetTownProsperityTooltip(this._settlement.Town));
             int town_prosperity_change = (int)this._settlement.Town.ProsperityChange;
             if (this._settlement.IsFortification)
-                ItemProperties.Add(new SelectableFiefItemPropertyVM(((object)GameTexts.FindText("str_prosperity", (string)null)).ToString(), this._settlement.Prosperity.ToString(), town_prosperity_change, SelectableItemPropertyVM.PropertyType.Prosperity, (BasicTooltipViewModel)prosperityTooltip, false));
+                ItemProperties.Add(new SelectableFiefItemPropertyVM(GameTexts.FindText("str_prosperity").ToString(), this._settlement.Prosperity.ToString(), town_prosperity_change, SelectableItemPropertyVM.PropertyType.Prosperity, prosperityTooltip, false));
         }
 
         [DataSourceProperty]
@@ -104,8 +103,8 @@ namespace SetSettlementTaxes
                 if (value == this._current_tax_rate)
                     return;
                 this._current_tax_rate = value;
-                this.OnPropertyChangedWithValue((object)value, "CurrentTaxRate");
-                this.CurrentTaxRateText = ((int)this._current_tax_rate).ToString() + "%";
+                this.OnPropertyChangedWithValue(value, "CurrentTaxRate");
+                this.CurrentTaxRateText = this._current_tax_rate.ToString() + "%";
                 // The effect texts and gold text are built here instead of being raised as
                 // notifications of the computed properties, so any new rate-dependent text has to
                 // be updated here too.
@@ -129,12 +128,12 @@ namespace SetSettlementTaxes
         }
         private float villageIncome(Village village)
 		{
-            int income = village.VillageState == Village.VillageStates.Looted || village.VillageState == Village.VillageStates.BeingRaided ? 0 : (int)((double)village.TradeTaxAccumulated / 5.0);
+            int income = village.VillageState == Village.VillageStates.Looted || village.VillageState == Village.VillageStates.BeingRaided ? 0 : (int)(village.TradeTaxAccumulated / 5.0);
             if (village.Bound.Town != null && village.Bound.Town.Governor != null && village.Bound.Town.Governor.GetPerkValue(DefaultPerks.Scouting.ForestKin))
-                income += MathF.Round((float)income * DefaultPerks.Scouting.ForestKin.SecondaryBonus * 0.01f);
+                income += MathF.Round(income * DefaultPerks.Scouting.ForestKin.SecondaryBonus * 0.01f);
             if (village.Bound?.Town?.Governor != null && village.Bound.Town.Governor.GetPerkValue(DefaultPerks.Steward.Logistician))
-                income += MathF.Round((float)income * DefaultPerks.Steward.Logistician.SecondaryBonus * 0.01f);
-            return (float)income;
+                income += MathF.Round(income * DefaultPerks.Steward.Logistician.SecondaryBonus * 0.01f);
+            return income;
         }
 
         [DataSourceProperty]
@@ -146,10 +145,10 @@ namespace SetSettlementTaxes
             }
             set
             {
-                if (!(value != this._current_tax_rate_text))
+                if (value == this._current_tax_rate_text)
                     return;
                 this._current_tax_rate_text = value;
-                this.OnPropertyChangedWithValue((object)value, "CurrentTaxRateText");
+                this.OnPropertyChangedWithValue(value, "CurrentTaxRateText");
             }
         }
         [DataSourceProperty]
@@ -161,10 +160,10 @@ namespace SetSettlementTaxes
             }
             set
             {
-                if (!(value != this._gold_text))
+                if (value == this._gold_text)
                     return;
                 this._gold_text = value;
-                this.OnPropertyChangedWithValue((object)value, "GoldText");
+                this.OnPropertyChangedWithValue(value, "GoldText");
             }
         }
         [DataSourceProperty]
@@ -186,10 +185,10 @@ namespace SetSettlementTaxes
             }
             set
             {
-                if (!(value != this._loyalty_effects_text))
+                if (value == this._loyalty_effects_text)
                     return;
                 this._loyalty_effects_text = value;
-                this.OnPropertyChangedWithValue((object)value, "LoyaltyEffectsText");
+                this.OnPropertyChangedWithValue(value, "LoyaltyEffectsText");
             }
         }
         [DataSourceProperty]
@@ -210,10 +209,10 @@ namespace SetSettlementTaxes
             }
             set
             {
-                if (!(value != this._prosperity_effects_text))
+                if (value == this._prosperity_effects_text)
                     return;
                 this._prosperity_effects_text = value;
-                this.OnPropertyChangedWithValue((object)value, "ProsperityEffectsText");
+                this.OnPropertyChangedWithValue(value, "ProsperityEffectsText");
             }
         }
         [DataSourceProperty]
@@ -228,7 +227,7 @@ namespace SetSettlementTaxes
                 if (value == this._itemProperties)
                     return;
                 this._itemProperties = value;
-                this.OnPropertyChangedWithValue((object)value, "ItemProperties");
+                this.OnPropertyChangedWithValue(value, "ItemProperties");
             }
         }
         public void Close() => SettlementTaxBehavior.DeleteVMLayer();

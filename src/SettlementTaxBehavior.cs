@@ -51,13 +51,13 @@ namespace SetSettlementTaxes
                     setTaxVM = new SetTaxVM(settlement, clanSettlementItemVM);
                 // Loads the Gauntlet movie named "Taxes", which has to exist as a prefab in the
                 // module.
-                gauntletMovie = (GauntletMovie)layer.LoadMovie("Taxes", (ViewModel)setTaxVM);
+                gauntletMovie = (GauntletMovie)layer.LoadMovie("Taxes", setTaxVM);
                 // Takes all input so that clicks do not reach the clan screen underneath while the
                 // dialog is open.
                 layer.InputRestrictions.SetInputRestrictions(true, InputUsageMask.All);
-                ScreenManager.TopScreen.AddLayer((ScreenLayer)layer);
+                ScreenManager.TopScreen.AddLayer(layer);
                 layer.IsFocusLayer = true;
-                ScreenManager.TrySetFocus((ScreenLayer)layer);
+                ScreenManager.TrySetFocus(layer);
 
 
 
@@ -69,8 +69,8 @@ namespace SetSettlementTaxes
                 // Exceptions are shown in game and logged instead of being rethrown, so a failed
                 // dialog does not end the campaign; the half-built dialog is removed so a later
                 // shift-click can open it again.
-                InformationManager.DisplayMessage(new InformationMessage(((object)ex).ToString()));
-                Console.WriteLine((object)ex);
+                InformationManager.DisplayMessage(new InformationMessage(ex.ToString()));
+                Console.WriteLine(ex);
                 DeleteVMLayer();
             }
         }
@@ -84,9 +84,9 @@ namespace SetSettlementTaxes
                 layer.IsFocusLayer = false;
                 if (gauntletMovie != null)
                 {
-                    layer.ReleaseMovie((IGauntletMovie)gauntletMovie);
+                    layer.ReleaseMovie(gauntletMovie);
                 }
-                topScreen.RemoveLayer((ScreenLayer)layer);
+                topScreen.RemoveLayer(layer);
             }
             // The static fields are cleared even when no layer exists, so CreateVMLayer can always
             // open again afterwards.

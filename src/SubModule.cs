@@ -21,7 +21,7 @@ namespace SetSettlementTaxes
                 return;
             // The rates are static, so a new campaign must not keep the previous one's.
             SettlementTaxBehavior.TaxRate = new Dictionary<Settlement, int>();
-            ((CampaignGameStarter)gameStarterObject).AddBehavior((CampaignBehaviorBase)new SettlementTaxBehavior());
+            ((CampaignGameStarter)gameStarterObject).AddBehavior(new SettlementTaxBehavior());
         }
 
 
