@@ -15,12 +15,12 @@ using TaleWorlds.Localization;
 
 namespace SetSettlementTaxes
 {
+    /// <summary>
+    /// View model for the tax dialog of one settlement. It previews the effects of
+    /// CurrentTaxRate and writes it to SettlementTaxBehavior.TaxRate only when Apply is called.
+    /// </summary>
     public class SetTaxVM : ViewModel
     {
-        /// <summary>
-        /// View model for the tax dialog of one settlement. It previews the effects of
-        /// CurrentTaxRate and writes it to SettlementTaxBehavior.TaxRate only when Apply is called.
-        /// </summary>
         private Settlement _settlement;
         private int _current_tax_rate;
         private string _current_tax_rate_text;
