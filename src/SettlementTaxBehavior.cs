@@ -77,7 +77,6 @@ namespace SetSettlementTaxes
 
         public static void DeleteVMLayer()
         {
-            ScreenBase topScreen = ScreenManager.TopScreen;
             if (layer != null)
             {
                 layer.InputRestrictions.ResetInputRestrictions();
@@ -86,7 +85,7 @@ namespace SetSettlementTaxes
                 {
                     layer.ReleaseMovie(gauntletMovie);
                 }
-                topScreen.RemoveLayer(layer);
+                ScreenManager.TopScreen.RemoveLayer(layer);
             }
             // The static fields are cleared even when no layer exists, so CreateVMLayer can always
             // open again afterwards.
